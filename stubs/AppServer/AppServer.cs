@@ -43,7 +43,9 @@ namespace AppServer
         static string Show(object value)
         {
             var items = value as object[];
-            return items == null ? Convert.ToString(value) : "{" + string.Join(", ", items.Select(Show)) + "}";
+            if (items != null)
+                return "{" + string.Join(", ", items.Select(Show)) + "}";
+            return value is string ? "\"" + value + "\"" : Convert.ToString(value);
         }
 
         void Log(string operation, bool needsLogin, params object[] args)
