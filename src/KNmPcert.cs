@@ -70,9 +70,11 @@ namespace KNmPcertBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // A new channel replaces the old one, and the old one is not closed here. Whatever
-            // session state the server kept for the previous channel is not carried over, which is
-            // why InicializaServer logs in again afterwards.
+            // A new channel replaces the old one, which is closed first (aborted when faulted) so its
+            // connection and server session are released. Whatever session state the server kept
+            // for the previous channel is not carried over, which is why InicializaServer logs in
+            // again afterwards.
+            Dispose();
             com = new ServiceWrapper<IKNmPcertWCF>(valueA, valueB).Channel;
         }
 
