@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
@@ -43,6 +44,18 @@ namespace KNmPcertBD.Tests
             string error;
             Assert.Equal(0, server.ProgramLogin(new object[] { "ana", "secreto" }, out dataOut, out error));
             return server;
+        }
+
+        [Fact]
+        public void Set_AppserverClosesTheChannelItReplaces()
+        {
+            var server = LoggedIn();
+            server.Set_Appserver("localhost", port.ToString());
+            object dataOut;
+            string error;
+            Assert.Equal(0, server.ProgramLogin(new object[] { "ana", "secreto" }, out dataOut, out error));
+            Assert.Single(IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections(),
+                c => c.State == TcpState.Established && c.RemoteEndPoint.Port == port);
         }
 
         [Fact]
