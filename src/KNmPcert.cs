@@ -46,8 +46,8 @@ namespace KNmPcertBD
         /// Endpoint arguments from the last Set_Appserver call, replayed when the channel is
         /// rebuilt.
         /// </summary>
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
         public KNmPcert() { }
 
@@ -59,7 +59,7 @@ namespace KNmPcertBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -68,8 +68,8 @@ namespace KNmPcertBD
 
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = valueA;
+            g_port = valueB;
             // A new channel replaces the old one, which is closed first (aborted when faulted) so its
             // connection and server session are released. Whatever session state the server kept
             // for the previous channel is not carried over, which is why InicializaServer logs in

@@ -7,14 +7,14 @@ using System.ServiceModel.Description;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Makes the session channel of contract T towards the application server at host valueA and
-    /// TCP port valueB.
+    /// Makes the session channel of contract T towards the application server at the given host
+    /// and TCP port.
     /// </summary>
     public class ServiceWrapper<T>
     {
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
-            var address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name);
+            var address = new EndpointAddress("net.tcp://" + host + ":" + port + "/" + typeof(T).Name);
             var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), address);
             KnownTypesBehavior.Apply(factory.Endpoint.Contract);
             Channel = factory.CreateChannel();
