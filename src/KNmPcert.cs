@@ -495,8 +495,7 @@ namespace KNmPcertBD
             try
             {
                 object[] p_data_in = (object[])pDataIN;
-                int result = com.GenerarRMT(p_data_in);
-                return result;
+                return com.GenerarRMT(p_data_in);
             }
             catch (FaultException ex)
             {
